@@ -22,12 +22,12 @@ public class OrderGame : MonoBehaviour
     public void ClickStartGame()
     {
         StartCoroutine(StartupCoroutine());
-        NetworkPlayer.Instance.TurnOffStartScreen();
+        NetworkPlayer.Instance.Two().TurnOffStartScreen();
     }
 
     public void ClickDisableOrderGame()
     {
-        NetworkPlayer.Instance.TurnOffOrderGame();
+        NetworkPlayer.Instance.Two().TurnOffOrderGame();
     }
 
 
@@ -164,7 +164,7 @@ public class OrderGame : MonoBehaviour
     /// </summary>
     IEnumerator StartupCoroutine()
     {
-        NetworkPlayer.Instance.SetPromptText("Zapamiętaj!");
+        NetworkPlayer.Instance.Two().SetPromptText("Zapamiętaj!");
         float look_time = 5;
         float current_time = 0;
         while (current_time < look_time)
@@ -173,8 +173,8 @@ public class OrderGame : MonoBehaviour
             yield return null;
         }
 
-        NetworkPlayer.Instance.OrderGameShuffleOrSynchronize();
-        NetworkPlayer.Instance.SetPromptText("");
+        NetworkPlayer.Instance.Two().OrderGameShuffleOrSynchronize();
+        NetworkPlayer.Instance.Two().SetPromptText("");
 
         for (int i = 0; i < 3; i++)
         {
@@ -186,10 +186,10 @@ public class OrderGame : MonoBehaviour
                 yield return null;
             }
 
-            NetworkPlayer.Instance.OrderGameShuffleOrSynchronize();
+            NetworkPlayer.Instance.Two().OrderGameShuffleOrSynchronize();
         }
 
-        NetworkPlayer.Instance.SetPromptText("Uporządkuj!");
+        NetworkPlayer.Instance.Two().SetPromptText("Uporządkuj!");
     }
 
 
@@ -252,7 +252,7 @@ public class OrderGame : MonoBehaviour
         }
 
         // Reached on both the first and the second click, but not for out-of-range numbers.
-        NetworkPlayer.Instance.ClickOrderNode(number);
+        NetworkPlayer.Instance.Two().ClickOrderNode(number);
     }
 
     #endregion
