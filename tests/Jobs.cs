@@ -9,7 +9,7 @@ using static Peer;
 // The jobs of ../shared/JOBS.md, played by a host and a client started with the start.
 public class Jobs : IDisposable
 {
-    const string Grid = "Canvas/Grid/", Tiles = "Canvas/OrderGame/OrderGrid/Tile", Prompt = "Canvas/OrderGame/OrderPrompt";
+    const string Grid = "Canvas/Grid/", EndTurn = "Canvas/EndTurnLeft/EndTurnButton", Tiles = "Canvas/OrderGame/OrderGrid/Tile", Prompt = "Canvas/OrderGame/OrderPrompt";
     Peer host, client;
 
     public void Dispose()
@@ -87,32 +87,54 @@ public class Jobs : IDisposable
         foreach (var peer in new[] { host, client }) peer.WaitFor(s => Of(s, "Canvas/StartScreen") == null);
     }
 
-    [Fact]
-    public void Job5To7TurnFlipsTwoCardsOnBothThenPassesToTheOther()
+    void HostStarts()
     {
         ChooseSet(1);
         host.Click("Canvas/WhoStartsScreen/HostStarts");
         host.WaitFor(Clickable);
+    }
+
+    [Fact]
+    public void Job5OnlyTheStartersCardsCanBeClicked()
+    {
+        HostStarts();
         client.WaitFor(s => Of(s, "Canvas/LeftFrame") != null);
         Assert.False(Clickable(client.Screen()));
+    }
 
+    // The host's first turn, cards 4 and 9: true when they are a pair.
+    bool HostPicksTwoCards()
+    {
+        HostStarts();
         host.Click(Grid + "4/Button");
         Assert.False(CanClick(host.WaitFor(s => Of(s, Grid + 4) != " sprite=back"), Grid + "4/Button"));
         host.Click(Grid + "9/Button");
-        var hostScreen = host.WaitFor(s => CanClick(s, "Canvas/EndTurnLeft/EndTurnButton"));
+        var screen = host.WaitFor(s => CanClick(s, EndTurn));
+        return Of(screen, Grid + 4) == Of(screen, Grid + 9);
+    }
+
+    [Fact]
+    public void Job6TwoCardsShowOnBothAndAPairScores()
+    {
+        var pair = HostPicksTwoCards();
+        var hostScreen = host.Screen();
         var clientScreen = client.WaitFor(s => Of(s, Grid + 9) != " sprite=back");
         Assert.False(Clickable(hostScreen));
         Assert.Equal(Cards(hostScreen), Cards(clientScreen));
-        var pair = Of(hostScreen, Grid + 4) == Of(hostScreen, Grid + 9);
         Assert.All(new[] { hostScreen, clientScreen }, s =>
         {
             Assert.Equal(pair ? " text=\"1\"" : " text=\"0\"", Of(s, "Canvas/HostPoints"));
             Assert.Equal(pair, Of(s, "Canvas/HostImageScore/0") != null);
         });
+    }
 
-        host.Click("Canvas/EndTurnLeft/EndTurnButton");
-        clientScreen = client.WaitFor(Clickable);
-        hostScreen = host.WaitFor(s => Of(s, "Canvas/EndTurnLeft/EndTurnButton") == null);
+    [Fact]
+    public void Job7EndTurnRetiresAPairOrHidesAMissAndPassesTheTurn()
+    {
+        var pair = HostPicksTwoCards();
+        host.Click(EndTurn);
+        var clientScreen = client.WaitFor(Clickable);
+        var hostScreen = host.WaitFor(s => Of(s, EndTurn) == null);
         Assert.All(new[] { hostScreen, clientScreen }, s =>
         {
             Assert.Equal(pair ? " sprite=done" : " sprite=back", Of(s, Grid + 4));
@@ -140,7 +162,7 @@ public class Jobs : IDisposable
                 player.Click(Grid + pick + "/Button");
                 seen[pick] = Of(player.WaitFor(s => Of(s, Grid + pick) != " sprite=back"), Grid + pick);
             }
-            var endTurn = player == host ? "Canvas/EndTurnLeft/EndTurnButton" : "Canvas/EndTurnRight/EndTurnButton";
+            var endTurn = player == host ? EndTurn : "Canvas/EndTurnRight/EndTurnButton";
             player.WaitFor(s => CanClick(s, endTurn));
             player.Click(endTurn);
             if (Of(player.WaitFor(s => Of(s, endTurn) == null), "Canvas/EndScreen") != null) return;
@@ -155,6 +177,8 @@ public class Jobs : IDisposable
         var clientScreen = client.WaitFor(s => Of(s, "Canvas/EndScreen") != null);
         var points = new[] { "Host", "Client" }.Select(p => int.Parse(Of(hostScreen, $"Canvas/{p}Points").Split('"')[1])).ToArray();
         Assert.Equal(12, points.Sum());
+        Assert.Equal(Cards(hostScreen), Cards(clientScreen));
+        Assert.Equal(Of(hostScreen, "Canvas/ClientPoints"), Of(clientScreen, "Canvas/ClientPoints"));
         var winner = points[0] > points[1] ? " sprite=host" : points[0] < points[1] ? " sprite=character0" : "";
         Assert.All(new[] { hostScreen, clientScreen }, s => Assert.Equal(winner, Of(s, "Canvas/EndScreen/WinnerIcon")));
         Assert.Null(Of(clientScreen, "Canvas/PlayAgainButton"));
