@@ -1,10 +1,8 @@
 using System.IO;
-using System.Runtime.InteropServices;
 using UnityEngine;
 
 namespace Mirror
 {
-    [StructLayout(LayoutKind.Auto, CharSet = CharSet.Auto)]
     public class GeneratedNetworkCode
     {
         public static void _WriteArrayInt32_None(NetworkWriter writer, int[] value)
@@ -15,8 +13,7 @@ namespace Mirror
                 writer.WritePackedInt32(-1);
                 return;
             }
-            int num = value.Length;
-            writer.WritePackedInt32(num);
+            writer.WritePackedInt32(value.Length);
             for (int i = 0; i < value.Length; i++)
             {
                 writer.WritePackedInt32(value[i]);
@@ -25,20 +22,20 @@ namespace Mirror
 
         public static int[] _ReadArrayInt32_None(NetworkReader reader)
         {
-            int num = reader.ReadPackedInt32();
+            int length = reader.ReadPackedInt32();
             // Any negative length reads back as null, matching the -1 written for null.
-            if (num < 0)
+            if (length < 0)
             {
                 return null;
             }
             // every packed int takes at least one byte
-            if (num > reader.Length - reader.Position)
+            if (length > reader.Length - reader.Position)
             {
-                throw new EndOfStreamException("Int32 array length " + num + " exceeds remaining data");
+                throw new EndOfStreamException("Int32 array length " + length + " exceeds remaining data");
             }
 
-            int[] array = new int[num];
-            for (int i = 0; i < num; i++)
+            int[] array = new int[length];
+            for (int i = 0; i < length; i++)
             {
                 array[i] = reader.ReadPackedInt32();
             }
