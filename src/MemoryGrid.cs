@@ -57,7 +57,7 @@ public class MemoryGrid : MonoBehaviour {
     nodeCount = 24;
     nodes = new List<MemoryNode>();
     for (int i = 0; i < nodeCount; i++) {
-      GameObject nodeObj = Instantiate(nodePrefab, this.transform);
+      Instantiate(nodePrefab, this.transform);
     }
 
     // Reads the nodes back by child position, which assumes the grid has no other children before
@@ -80,10 +80,10 @@ public class MemoryGrid : MonoBehaviour {
 
     InGameNodes.Shuffle();
 
-    foreach (IconEntity incon in InGameNodes){
+    foreach (IconEntity icon in InGameNodes){
       // IndexOf finds the first entry equal by reference, which is fine because both copies of an
       // icon point to the same asset.
-      buffer.Add(possibleNodes.IndexOf(incon));
+      buffer.Add(possibleNodes.IndexOf(icon));
     }
   }
 
