@@ -105,12 +105,11 @@ public class OrderGame : MonoBehaviour
     /// </summary>
     public void SetupCurrentSet()
     {
-        int j = 0;
         currentSet = new List<IconEntity>();
 
         foreach (IconEntity icon in correctSet)
         {
-            currentSet.Add(correctSet[j++]);
+            currentSet.Add(icon);
         }
     }
 
