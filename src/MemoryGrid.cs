@@ -99,7 +99,7 @@ public class MemoryGrid : MonoBehaviour {
   /// <summary>
   /// Consumes InGameNodes from the front, so the list is empty afterwards.
   /// </summary>
-  public void SetupPart2() {
+  public void SetupNodes() {
     foreach (MemoryNode node in nodes) {
       node.SetMyIconEntity(InGameNodes[0]);
       // IDs match list positions and are later sent over the network to find the same node on the

@@ -138,7 +138,7 @@ public class NetworkPlayer : NetworkBehaviour
             Debug.Log("Running code exclusive for player2.");
         }
 
-        grid.SetupPart2();
+        grid.SetupNodes();
     }
 
     public void ClickNode(int index)
