@@ -18,21 +18,21 @@ public class NetworkPlayer : NetworkBehaviour
 
     private NetworkSync netSync;
     private UIManager uiManager;
-    [SerializeField] private NetworkPlayer2 partTwo;
+    [SerializeField] private OrderGamePlayer orderGamePart;
 
     // Start is called before the first frame update
     void Start()
     {
         netSync = GameObject.Find("NetworkSynchronizer").GetComponent<NetworkSync>();
-        partTwo.SetNetSync(netSync);
-        partTwo.SetOrderGame(GameObject.Find("OrderGame").GetComponent<OrderGame>());
+        orderGamePart.SetNetSync(netSync);
+        orderGamePart.SetOrderGame(GameObject.Find("OrderGame").GetComponent<OrderGame>());
 
         myNetIdentity = GetComponent<NetworkIdentity>();
 
         grid = GameObject.Find("Grid").GetComponent<MemoryGrid>();
         game = GameObject.Find("Memory").GetComponent<MemoryGame>();
         uiManager = GameObject.Find("UIManager").GetComponent<UIManager>();
-        partTwo.SetUIManager(uiManager);
+        orderGamePart.SetUIManager(uiManager);
 
         SetupNames();
 
@@ -58,9 +58,9 @@ public class NetworkPlayer : NetworkBehaviour
     {
     }
 
-    public NetworkPlayer2 Two()
+    public OrderGamePlayer OrderGamePart()
     {
-        return partTwo;
+        return orderGamePart;
     }
 
     public void ChooseSet(int choice)

@@ -22,12 +22,12 @@ public class OrderGame : MonoBehaviour
     public void ClickStartGame()
     {
         StartCoroutine(StartupCoroutine());
-        NetworkPlayer.Instance.Two().TurnOffStartScreen();
+        NetworkPlayer.Instance.OrderGamePart().TurnOffStartScreen();
     }
 
     public void ClickDisableOrderGame()
     {
-        NetworkPlayer.Instance.Two().TurnOffOrderGame();
+        NetworkPlayer.Instance.OrderGamePart().TurnOffOrderGame();
     }
 
 
@@ -163,7 +163,7 @@ public class OrderGame : MonoBehaviour
     /// </summary>
     IEnumerator StartupCoroutine()
     {
-        NetworkPlayer.Instance.Two().SetPromptText("Zapamiętaj!");
+        NetworkPlayer.Instance.OrderGamePart().SetPromptText("Zapamiętaj!");
         float look_time = 5;
         float current_time = 0;
         while (current_time < look_time)
@@ -172,8 +172,8 @@ public class OrderGame : MonoBehaviour
             yield return null;
         }
 
-        NetworkPlayer.Instance.Two().OrderGameShuffleOrSynchronize();
-        NetworkPlayer.Instance.Two().SetPromptText("");
+        NetworkPlayer.Instance.OrderGamePart().OrderGameShuffleOrSynchronize();
+        NetworkPlayer.Instance.OrderGamePart().SetPromptText("");
 
         for (int i = 0; i < 3; i++)
         {
@@ -185,10 +185,10 @@ public class OrderGame : MonoBehaviour
                 yield return null;
             }
 
-            NetworkPlayer.Instance.Two().OrderGameShuffleOrSynchronize();
+            NetworkPlayer.Instance.OrderGamePart().OrderGameShuffleOrSynchronize();
         }
 
-        NetworkPlayer.Instance.Two().SetPromptText("Uporządkuj!");
+        NetworkPlayer.Instance.OrderGamePart().SetPromptText("Uporządkuj!");
     }
 
 
@@ -251,7 +251,7 @@ public class OrderGame : MonoBehaviour
         }
 
         // Reached on both the first and the second click, but not for out-of-range numbers.
-        NetworkPlayer.Instance.Two().ClickOrderNode(number);
+        NetworkPlayer.Instance.OrderGamePart().ClickOrderNode(number);
     }
 
     #endregion

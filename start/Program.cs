@@ -101,7 +101,7 @@ public static class Program
         var prefabs = Make("Prefabs", null, false).transform;
         var player = Make("Player", prefabs);
         player.AddComponent<NetworkIdentity>();
-        Wire(player.AddComponent<NetworkPlayer>(), ("partTwo", player.AddComponent<NetworkPlayer2>()));
+        Wire(player.AddComponent<NetworkPlayer>(), ("orderGamePart", player.AddComponent<OrderGamePlayer>()));
         networkManager.playerPrefab = player;
         networkManager.port = port;
 

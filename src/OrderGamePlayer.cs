@@ -4,7 +4,7 @@ using Mirror;
 using TMPro;
 
 //the ordering game's part of the player
-public class NetworkPlayer2 : NetworkBehaviour
+public class OrderGamePlayer : NetworkBehaviour
 {
     // Set while a click from the other peer is played here, so that it is not sent back.
     private static bool clickArrived;
