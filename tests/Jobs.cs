@@ -195,6 +195,7 @@ public class Jobs : IDisposable
             peer.WaitFor(s => CanClick(s, "Canvas/ConnectionScreen/HostButton") && !s.Contains("Player1") && Of(s, "Canvas/EndScreen") == null);
         }
         host.Click("Canvas/ConnectionScreen/HostButton");
+        host.WaitFor(s => s.Contains("Player1"));
         client.Click("Canvas/ConnectionScreen/JoinButton");
         client.WaitFor(s => s.Contains("Player2") && Of(s, "Canvas/SetSelectionSection/SSWaitScreen") != null);
     }
